@@ -109,6 +109,7 @@ namespace OCRWebService
                 using (var ms = new MemoryStream(bytes, 0, bytes.Length))
                 {
                     ms.Write(bytes, 0, bytes.Length);
+                    ms.Position = 0;
                     // Decoding and re-encoding as JPEG normalises any format System.Drawing can
                     // read into the file type passed to the recogniser.
                     Image image = Image.FromStream(ms, true);
@@ -123,6 +124,7 @@ namespace OCRWebService
                             fs.Write(imageBytes, 0, imageBytes.Length);
                         }
                     }
+                    image.Dispose();
 
                     //sleep for avoid io block
                     Thread.Sleep(100);
