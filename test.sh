@@ -4,7 +4,7 @@ set -e
 cd "$(dirname "$0")"
 export OCR_PORT=${OCR_PORT:-8080} OCR_RUN=${OCR_RUN:-/tmp/ocr-web}
 dotnet build tests
-gcc -shared -fPIC -O2 -o 002_OCRWebService/bin/libChCardOCR.so stubs/ChCardOCR/ChCardOCR.c \
+gcc -shared -fPIC -O2 -o OCRWebService/bin/libChCardOCR.so stubs/ChCardOCR/ChCardOCR.c \
     $(pkg-config --cflags --libs tesseract lept)
 mkdir -p "$OCR_RUN"
 setsid bash start.sh > "$OCR_RUN/start.log" 2>&1 &

@@ -40,7 +40,7 @@ namespace OCRWebService.Tests
             Assert.Equal("1990-05-17", result.Birthday);
             Assert.Equal("12 Park Road", result.Address);
             Assert.Equal("110101199005170011", result.CardId);
-            Assert.Empty(Directory.GetFiles(Path.Combine("..", "..", "..", "..", "002_OCRWebService", "bin"), "*.jpg"));
+            Assert.Empty(Directory.GetFiles(Path.Combine("..", "..", "..", "..", "OCRWebService", "bin"), "*.jpg"));
         }
 
         [Fact]
