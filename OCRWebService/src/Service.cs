@@ -149,9 +149,7 @@ namespace OCRWebService
             try
             {
                 CARDID_DATA pResult = new CARDID_DATA();
-                int recAnaState = 0;
-
-                recAnaState = isRecogCardIDFile(filePath, ref pResult);
+                int recAnaState = isRecogCardIDFile(filePath, ref pResult);
                 // A positive return means recognition succeeded; zero or negative leaves Recoged
                 // false.
                 if (recAnaState > 0)
